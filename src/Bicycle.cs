@@ -1,4 +1,3 @@
-using Game;
 using UnityEngine;
 
 /// <summary>
@@ -76,7 +75,7 @@ public class Bicycle : MonoBehaviour
     /// </summary>
     static RaycastHit[] groundHits = new RaycastHit[20];
     Vehicle lastHitVehicle;
-    int hitCounter = 0;
+    static int hitCounter = 0;
     Vector3 preHitVelocity;
     void Awake()
     {

@@ -129,6 +129,24 @@ public class TrafficSimulation : MonoBehaviour
         BuildSidewalks();
         BuildTrafficLights();
 
+        for (int i = 0; i < 200; i++)
+        {
+            SpawnCubeBuilding();
+        }
+        for (int i = 0; i < 200; i++)
+        {
+            SpawnCubeBuilding(0, true);
+        }
+        for (int i = 0; i < 100; i++)
+        {
+            SpawnCylinderBuilding();
+        }
+        // Buildings around the world's edge, beyond the roads.
+        for (int i = 0; i < 100; i++)
+        {
+            SpawnCubeBuilding(0.3f);
+        }
+
         // Restoring here, before vehicles spawn, is what splits the seeded layout from the per-run
         // traffic; moving this line later would make traffic identical on every run, and moving it
         // earlier would make sidewalk props vary.
@@ -345,6 +363,19 @@ public class TrafficSimulation : MonoBehaviour
                         break;
                     }
                 }
+
+                // The sidewalk covers the band from the road's edge out to SidewalkWidth, from sStart
+                // to sEnd along the road.
+                float sidewalkMiddle = rSide + multi * Sidewalk.SidewalkWidth / (curRoad.Lanes.Count * Road.LaneWidth);
+                Vector3 sidewalkStart = RoadObject.GetRoadPos(curRoad, sStart, sidewalkMiddle);
+                Vector3 sidewalkEnd = RoadObject.GetRoadPos(curRoad, sEnd, sidewalkMiddle);
+                GameObject sidewalk = Instantiate(SidewalkPrefab);
+                sidewalk.transform.position = (sidewalkStart + sidewalkEnd) * 0.5f;
+                sidewalk.transform.rotation = Quaternion.LookRotation(curRoad.Direction);
+                sidewalk.transform.localScale = new Vector3(Sidewalk.SidewalkWidth, sidewalk.transform.localScale.y, Vector3.Distance(sidewalkStart, sidewalkEnd));
+                sidewalk.GetComponent<Sidewalk>().MinT = sStart;
+                sidewalk.GetComponent<Sidewalk>().MaxT = sEnd;
+                sidewalk.transform.SetParent(sidewalkParent.transform, true);
 
                 // Props stand 8 units beyond the road edge, converted to road-width units and
                 // scaled by 0.2 to 0.8, so they fall within the sidewalk band.
