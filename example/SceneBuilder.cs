@@ -60,6 +60,7 @@ public static class SceneBuilder
         lamp.OrangeRend = Renderer(Child(lamp.gameObject, "Orange"), "Lamp");
         lamp.GreenRend = Renderer(Child(lamp.gameObject, "Green", new Vector3(0, -0.6f, 0)), "Lamp");
         var post = Child(prefabs, "Traffic light post");
+        post.AddComponent<BoxCollider>();
         Renderer(post, "Post");
         traffic.TrafficLightObjectPrefab = post.AddComponent<TrafficLightObject>();
         traffic.TrafficLightObjectPrefab.ActualLightPrefab = lamp;

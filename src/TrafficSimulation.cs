@@ -202,10 +202,10 @@ public class TrafficSimulation : MonoBehaviour
             for (float t = 1f; t >= 0f; t -= 0.005f)
             {
                 bool rightTurn = IsRightTurn(i.InRoad.Bound, i.CrossOutRoad.Bound);
-                // The lateral offset is in units of road width, so 12 units beyond the edge
-                // becomes a smaller fraction on wider roads; with 4 lanes of 3.5 units, 12 / 14 is
-                // about 0.86.
-                float roadOffset = (12f / (i.InRoad.Lanes.Count * 3.5f));
+                // The lateral offset is in units of half the road width, so 12 units beyond the edge
+                // becomes a smaller fraction on wider roads; with 4 lanes of 3.5 units, 12 / 7 is
+                // about 1.71.
+                float roadOffset = (12f / (i.InRoad.Lanes.Count * 3.5f * 0.5f));
                 // The post goes on the far side of the road from the cross road the intersection
                 // turns into, so the horizontal arm reaches back over the incoming lanes.
                 float lanePosOffset = !rightTurn ? 1f + roadOffset : -1f - roadOffset;
