@@ -275,4 +275,143 @@ public class SceneTests
         Play.Run(1f / 60f);
         Assert.Equal(targets, game.ActiveTargetPoints.Select(t => t.transform.position));
     }
+
+    [Fact]
+    public void RaceFailsOnTimeOutAndRestartsWithR()
+    {
+        Play.Start();
+        Play.Run(1f / 60f);
+        var game = GameManager.instance;
+        var first = Play.Mission("First race");
+        Play.MoveBike(first.transform.position);
+        Play.Run(0.1f);
+        Play.MoveBike(first.transform.position + Vector3.right * 30);
+        Play.Run(5 + game.DeliveryTime + 0.1f);
+        Assert.Same(first, game.FailedMission);
+        Assert.Null(game.ActiveMission);
+        Assert.Equal("First race failed!\nPress R to retry!", GameUI.instance.MissionDescriptionText.text);
+        Assert.Equal(0, first.BestTime);
+
+        Input.SetKey(KeyCode.R, true);
+        Play.Run(1f / 60f);
+        Assert.Same(first, game.ActiveMission);
+        Assert.Null(game.FailedMission);
+        Assert.Equal(first.transform.position.x, Bicycle.instance.transform.position.x, 3);
+        Assert.Equal(4, game.ActiveTargetPoints.Count);
+    }
+
+    [Fact]
+    public void CompletingEveryRaceCompletesTheGame()
+    {
+        Play.Start();
+        Play.Run(1f / 60f);
+        var game = GameManager.instance;
+        Play.CompleteRace(Play.Mission("First race"));
+        Assert.False(game.GameCompleted);
+        var end = Play.Mission("Random race");
+        Assert.False(end.gameObject.activeSelf);
+
+        Play.CompleteRace(Play.Mission("Second race"));
+        Assert.True(game.GameCompleted);
+        Assert.StartsWith("You completed all races!", GameUI.instance.MissionDescriptionText.text);
+        Assert.Equal(1, Play.Count("Achievement unlocked: ACH_0"));
+        Assert.Equal(1, Play.Count("Achievement unlocked: ACH_4"));
+        Assert.True(end.IsUnlocked && end.gameObject.activeSelf);
+        Assert.Contains(end, game.MissionPoints);
+        Play.Run(10);
+        Assert.DoesNotContain("You completed all races!", GameUI.instance.MissionDescriptionText.text);
+
+        Play.CompleteRace(end);
+        Assert.Same(end, game.CompletedMission);
+        Assert.Equal(1, Play.Count("Achievement unlocked: ACH_3"));
+
+        var car = TrafficSimulation.instance.VehicleObjects.First(v => v.MatchingVehicle.Velocity > 1);
+        Play.MoveBike(car.transform.position);
+        Play.Run(2.2f);
+        Assert.Equal("Golden bicycle(Clone)", Bicycle.instance.name);
+    }
+
+    [Fact]
+    public void ProgressIsSavedOnQuitAndLoadedOnTheNextStartUntilF2WipesIt()
+    {
+        var save = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Play.Start(save);
+        Play.Run(1f / 60f);
+        var first = Play.Mission("First race");
+        Play.CompleteRace(first);
+        float best = first.BestTime;
+        Application.Quit();
+        Assert.True(Engine.HasQuit);
+
+        Play.Start(save);
+        Play.Run(1f / 60f);
+        var game = GameManager.instance;
+        first = Play.Mission("First race");
+        Assert.Equal(best, first.BestTime);
+        Assert.Contains(first, game.CompletedMissions);
+        Assert.True(Play.Mission("Second race").IsUnlocked && Play.Mission("Second race").gameObject.activeSelf);
+
+        Input.SetKey(KeyCode.F2, true);
+        Play.Run(1.9f);
+        Assert.Same(game, GameManager.instance);
+        Play.Run(0.2f);
+        Input.SetKey(KeyCode.F2, false);
+        Assert.NotSame(game, GameManager.instance);
+        Assert.Equal("", PlayerPrefs.GetString("save"));
+        Play.Run(1f / 60f);
+        Assert.False(Play.Mission("Second race").IsUnlocked);
+        Assert.Equal(0, Play.Mission("First race").BestTime);
+    }
+
+    [Fact]
+    public void MTogglesMotionBlur()
+    {
+        Play.Start();
+        var profile = GameManager.instance.GetComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile;
+        Input.SetKey(KeyCode.M, true);
+        Play.Run(0.1f);
+        Assert.True(profile.motionBlur.enabled);
+        Input.SetKey(KeyCode.M, false);
+        Play.Run(0.1f);
+        Input.SetKey(KeyCode.M, true);
+        Play.Run(0.1f);
+        Assert.False(profile.motionBlur.enabled);
+        Assert.Equal(1, Play.Count("Achievement unlocked: ACH_5"));
+    }
+
+    [Fact]
+    public void PropsAreScatteredAroundTheRiderAndFollowHim()
+    {
+        Play.Start();
+        Play.Run(2f / 60f);
+        var props = GameManager.instance.AllProps;
+        Assert.Equal(Play.All<Prop>().Count, props.Count);
+        Vector3 rider = Bicycle.instance.transform.position;
+        Assert.True(props.Count(p => Vector3.Distance(p.transform.position, rider) <= 500) >= 400);
+        Assert.True(props.Count(p => OverRoad(p.transform.position)) < 5);
+
+        Play.MoveBike(rider + Vector3.right * 550 + Vector3.back * 350);
+        Play.Run(1f / 60f);
+        rider = Bicycle.instance.transform.position;
+        Assert.True(props.Count(p => Vector3.Distance(p.transform.position, rider) <= 500) >= 400);
+    }
+
+    [Fact]
+    public void ShortcutAppearsOnTheMinimapOnceTheRiderComesNear()
+    {
+        Play.Start();
+        Play.Run(1f / 60f);
+        var shortcut = Play.All<Shortcut>().Single();
+        var end = shortcut.transform.GetChild(0).position;
+        Assert.Contains(Physics.RaycastAll((shortcut.transform.position + end) * 0.5f + Vector3.up, Vector3.down), h => h.collider.GetComponent<Shortcut>() != null);
+        Assert.Single(shortcut.GetComponentsInChildren<MeshFilter>());
+
+        Play.MoveBike(end);
+        Play.Run(1f / 60f);
+        var copy = shortcut.transform.GetChild(1);
+        Assert.Equal("minimap shortcut", copy.name);
+        Assert.Equal(11, copy.gameObject.layer);
+        Assert.Same(shortcut.GetComponent<MeshFilter>().mesh, copy.GetComponent<MeshFilter>().mesh);
+        Assert.Same(TrafficSimulation.instance.MinimapShortcutMaterial, copy.GetComponent<Renderer>().material);
+    }
 }
