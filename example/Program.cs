@@ -50,7 +50,7 @@ public static class Program
 
             var bike = Bicycle.instance;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "t={0:F2} bike={1} speed={2:F1} hit={3}",
-                Time.time, bike.transform.position, bike.Velocity.magnitude, bike.WasHit ? "yes" : "no"));
+                GameManager.instance.GameTimer, bike.transform.position, bike.Velocity.magnitude, bike.WasHit ? "yes" : "no"));
         }
 
         if (!Engine.HasQuit)

@@ -75,12 +75,12 @@ public class ScriptTests
         npc.ManRenderer = go.AddComponent<MeshRenderer>();
         npc.ManRenderer.materials = Enumerable.Range(0, 4).Select(i => new Material(Shader.Find("Man"))).ToArray();
         npc.PantsColor = Color.red;
-        npc.SkinColor = Color.white;
+        npc.SkinColor = new Color(0.9f, 0.7f, 0.6f);
         npc.ShirtColor = Color.green;
         npc.ShoesColor = Color.cyan;
         go.SetActive(true);
         Engine.Step(1f / 60f);
-        Assert.Equal(new[] { Color.red, Color.white, Color.green, Color.cyan }, npc.ManRenderer.materials.Select(m => m.color));
+        Assert.Equal(new[] { Color.red, npc.SkinColor, Color.green, Color.cyan }, npc.ManRenderer.materials.Select(m => m.color));
     }
 
     [Fact]

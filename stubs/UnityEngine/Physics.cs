@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Acceleration, Impulse }
 
     public class Collider : Component
     {
@@ -80,9 +80,9 @@ namespace UnityEngine
         public float maxAngularVelocity = 7;
         public Vector3 angularVelocity;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+        public void AddForce(Vector3 force, ForceMode mode) { }
 
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode)
         {
             angularVelocity += transform.rotation * torque * Time.deltaTime;
             if (angularVelocity.magnitude > maxAngularVelocity) angularVelocity = angularVelocity.normalized * maxAngularVelocity;

@@ -7,8 +7,8 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Return, Escape, Space, UpArrow, DownArrow, F2, F3, F4, M, N, R }
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum KeyCode { Return, Escape, Space, UpArrow, DownArrow, F2, F3, F4, M, N, R }
+    public enum CursorLockMode { None, Locked }
     [Flags] public enum HideFlags { None = 0, DontSave = 52 }
 
     public static class Input
@@ -46,7 +46,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
         public static float timeScale { get; set; } = 1;
     }
 
