@@ -131,7 +131,10 @@ public static class SceneBuilder
         var start = World.instance.GetNearestRoad(new Vector2(600, 400));
         var spot = FreeSidewalkSpot(start, 0.3f);
 
-        var shortcut = Root("Shortcut", SidewalkPoint(start, 0.6f) + start.PerpDirection * 10);
+        // The shortcut's strip runs 30 along z from 10 beyond the sidewalk, where no building or prop stands.
+        var shortcutOffset = start.PerpDirection * 10;
+        var shortcutSpot = FreeSidewalkSpot(start, 0.6f, shortcutOffset + Vector3.forward * 15, new Vector3(2.5f, 0.1f, 15));
+        var shortcut = Root("Shortcut", SidewalkPoint(start, shortcutSpot) + shortcutOffset);
         shortcut.AddComponent<MeshFilter>();
         Renderer(shortcut, "Shortcut");
         Child(shortcut, "End", new Vector3(0, 0, 30));
@@ -165,11 +168,12 @@ public static class SceneBuilder
     }
 
     /// <summary>
-    /// The first place on the road's right sidewalk, from t on, where nothing stands in the bike's way.
+    /// The first place on the road's right sidewalk, from t on, where nothing stands in the bike's way,
+    /// or in a box of those half extents at that offset from it.
     /// </summary>
-    static float FreeSidewalkSpot(Road road, float t)
+    static float FreeSidewalkSpot(Road road, float t, Vector3 offset = default(Vector3), Vector3? halfExtents = null)
     {
-        while (Physics.BoxCastAll(SidewalkPoint(road, t) + Vector3.up * 50, new Vector3(2, 0.1f, 2), Vector3.down)
+        while (Physics.BoxCastAll(SidewalkPoint(road, t) + offset + Vector3.up * 50, halfExtents ?? new Vector3(2, 0.1f, 2), Vector3.down)
             .Any(hit => hit.collider.GetComponent<Prop>() != null || hit.collider.GetComponent<Building>() != null))
             t += 0.01f;
         return t;
@@ -299,7 +303,7 @@ public static class SceneBuilder
         bike.SteerFriction = 0.05f;
         bike.SteeringSensitivity = 1;
         bike.SteeringAngleSpeed = 1;
-        bike.SteerExeggeration = 1;
+        bike.SteerExeggeration = -1;
         bike.MaxSteerExeggeration = 20;
         bike.Axel = Child(go, "Front axle", new Vector3(0, 0.35f, 0.55f)).transform;
         bike.BackWheelAxle = Child(go, "Back axle", new Vector3(0, 0.35f, -0.55f)).transform;

@@ -170,7 +170,8 @@ public class SceneTests
         Play.Run(0.25f);
         Input.SetAxis("Mouse X", 0);
         Assert.InRange((bike.transform.eulerAngles.y - heading + 360) % 360, 5, 180);
-        Assert.True(bike.transform.localEulerAngles.z > 5);
+        // A roll below 360 tips the bike's top toward its right: the rider leans into the turn.
+        Assert.InRange(bike.transform.localEulerAngles.z, 340, 355);
 
         var minimap = MinimapCamera.instance;
         Input.SetKey(KeyCode.N, true);
@@ -403,7 +404,9 @@ public class SceneTests
         Play.Run(1f / 60f);
         var shortcut = Play.All<Shortcut>().Single();
         var end = shortcut.transform.GetChild(0).position;
-        Assert.Contains(Physics.RaycastAll((shortcut.transform.position + end) * 0.5f + Vector3.up, Vector3.down), h => h.collider.GetComponent<Shortcut>() != null);
+        var over = Physics.BoxCastAll((shortcut.transform.position + end) * 0.5f + Vector3.up * 50, new Vector3(shortcut.Width / 2, 0.1f, 15), Vector3.down);
+        Assert.Contains(over, h => h.collider.GetComponent<Shortcut>() != null);
+        Assert.DoesNotContain(over, h => h.collider.GetComponent<Building>() != null);
         Assert.Single(shortcut.GetComponentsInChildren<MeshFilter>());
 
         Play.MoveBike(end);
