@@ -21,9 +21,9 @@ public static class Bezier
     {
         var unit = 1 / steps;
         float dist = 0;
-        for (float s = 0; s <= 1; s += unit)
+        for (int i = 0; i < steps; i++)
         {
-            dist += (Cubic(p0, p1, p2, p3, s) - Cubic(p0, p1, p2, p3, s + unit)).magnitude;
+            dist += (Cubic(p0, p1, p2, p3, i * unit) - Cubic(p0, p1, p2, p3, (i + 1) * unit)).magnitude;
         }
         return dist;
     }

@@ -140,6 +140,7 @@ public class GameManager : MonoBehaviour {
 				if (DeliveryTime <= 0.0f || (Input.GetKeyDown(KeyCode.F4) && Application.isEditor)) {
 					FailCurrentMission();
 					Bicycle.instance.MissionFailedSource.Play();
+					return;
 				}
 
 				// The loop walks backwards so that RemoveAt does not skip the element after each
@@ -163,6 +164,7 @@ public class GameManager : MonoBehaviour {
 					}
 					Bicycle.instance.MissionCompletedSource.Play();
 					CompleteCurrentMission();
+					return;
 				}
 			}
 			if (Input.GetKeyDown(KeyCode.R) && !Bicycle.instance.WasHit) {

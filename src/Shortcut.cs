@@ -71,7 +71,7 @@ public class Shortcut : MonoBehaviour
                 mr.material = TrafficSimulation.instance.MinimapShortcutMaterial;
                 // The copy goes on layer 11, which the minimap presumably renders.
                 go.layer = 11;
-                go.transform.SetParent(transform);
+                go.transform.SetParent(transform, false);
                 go.transform.localPosition = Vector3.zero;
             }
         }

@@ -297,6 +297,9 @@ public class Trajectory
             // correct.
             Next.Lane.VehiclePositions.Remove(Next);
             Next = null;
+            if (enteredIntersection != null)
+                enteredIntersection.LeaveIntersection(Current.Vehicle);
+            enteredIntersection = null;
         }
     }
 
@@ -366,6 +369,7 @@ public class Trajectory
 
         if (enteredIntersection != null)
             enteredIntersection.LeaveIntersection(Current.Vehicle);
+        enteredIntersection = null;
 
 
         // The old lane releases its slot; the Next object, already in its lane, becomes Current.

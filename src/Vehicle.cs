@@ -170,8 +170,8 @@ public class Vehicle
         }
         else
         {
-            Velocity += Acceleration * deltaTime;
             distanceToMove = Velocity * deltaTime + 0.5f * Acceleration * (deltaTime * deltaTime);
+            Velocity += Acceleration * deltaTime;
         }
 
 

@@ -35,12 +35,12 @@ public class WooshSound : MonoBehaviour
         for (int i = 0; i < num; i++)
         {
             RaycastHit hit = hits[i];
-            if (hit.collider.GetComponent<VehicleObject>() != null ||
+            if ((hit.collider.GetComponent<VehicleObject>() != null ||
                 hit.collider.GetComponent<Prop>() != null ||
-                hit.collider.GetComponent<Building>() != null)
+                hit.collider.GetComponent<Building>() != null) &&
+                (closestObj == null || hit.distance < closestObj.Value.distance))
             {
                 closestObj = hit;
-                break;
             }
         }
 
@@ -51,9 +51,9 @@ public class WooshSound : MonoBehaviour
         {
             // The ratio is clamped to 0..1, so any hit within DistanceFactor gives 1. With
             // DistanceFactor 4, distance 2 gives 1 and a multiplier of 4, while distance 8 gives
-            // 0.5 and a multiplier of 8.
+            // 0.5 and a multiplier of 2.
             float cappedDist = Mathf.Clamp01(DistanceFactor / closestObj.Value.distance);
-            targetVolume += speed * BikeSpeedFactor * MaxVolume * (DistanceFactor / cappedDist);
+            targetVolume += speed * BikeSpeedFactor * MaxVolume * (DistanceFactor * cappedDist);
         }
 
         if (Bicycle.instance.WasHit)

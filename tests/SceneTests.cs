@@ -261,8 +261,11 @@ public class SceneTests
         marker.y = 0;
         Assert.True(marker.magnitude <= MinimapCamera.instance.Cam.orthographicSize + 0.01f);
 
+        // R pressed as the last target is reached does not restart the race that just ended.
         Play.MoveBike(game.ActiveTargetPoints[0].transform.position);
+        Input.SetKey(KeyCode.R, true);
         Play.Run(1f / 60f);
+        Input.SetKey(KeyCode.R, false);
         Assert.Same(first, game.CompletedMission);
         Assert.Null(game.ActiveMission);
         Assert.True(first.BestTime > 0);
