@@ -347,12 +347,12 @@ public class GameManager : MonoBehaviour {
 
 			// The route is measured from the rider's current position, so a mission started from
 			// another spot gets a different time limit.
-			float transposition = ManhattanDist(Bicycle.instance.transform.position, curPoints[0].transform.position);
+			float routeDist = ManhattanDist(Bicycle.instance.transform.position, curPoints[0].transform.position);
 			for (int i = 0; i < curPoints.Count - 1; i++) {
-				transposition += ManhattanDist(curPoints[i].transform.position, curPoints[i + 1].transform.position);
+				routeDist += ManhattanDist(curPoints[i].transform.position, curPoints[i + 1].transform.position);
 			}
-			if (transposition < minDist) {
-				minDist = transposition;
+			if (routeDist < minDist) {
+				minDist = routeDist;
 			}
 		}
 		return minDist;

@@ -9,12 +9,12 @@ public class RoadObject : MonoBehaviour
     /// </summary>
     public static Vector3 GetRoadPos(Road r, float lengthT, float widthPos, bool clampRoad = false, float clampExtra = 0)
     {
-        float extraWidth = r.Lanes.Count * Road.LaneWidth;
-        var roadDir = r.PerpDirection;
-        var addWidth = roadDir * (extraWidth * 0.5f);
+        float roadWidth = r.Lanes.Count * Road.LaneWidth;
+        var sideDir = r.PerpDirection;
+        var halfWidth = sideDir * (roadWidth * 0.5f);
 
-        var realPosx = Vector3.LerpUnclamped(r.StartPos, r.EndPos, lengthT);
-        var realPos = realPosx + (widthPos) * addWidth;
+        var centrePos = Vector3.LerpUnclamped(r.StartPos, r.EndPos, lengthT);
+        var realPos = centrePos + widthPos * halfWidth;
 
         if (clampRoad)
         {
@@ -52,9 +52,9 @@ public class RoadObject : MonoBehaviour
             mesh.AddTriangle(i + 1, i + 2, i + 3);
         }
 
-        var funnyMesh = mesh.CreateMesh();
+        var roadMesh = mesh.CreateMesh();
 
-        GetComponent<MeshFilter>().mesh = funnyMesh;
+        GetComponent<MeshFilter>().mesh = roadMesh;
 
         gameObject.AddComponent<BoxCollider>();
 
@@ -105,11 +105,11 @@ public class RoadObject : MonoBehaviour
             }
         }
 
-        var funnyMesh = mesh.CreateMesh();
+        var marksMesh = mesh.CreateMesh();
 
         // The road prefab's first child must be the lines object with a MeshFilter.
-        var RoadLinesObject = transform.GetChild(0).gameObject;
-        RoadLinesObject.transform.position += Vector3.up * .05f;
-        RoadLinesObject.GetComponent<MeshFilter>().mesh = funnyMesh;
+        var roadLinesObject = transform.GetChild(0).gameObject;
+        roadLinesObject.transform.position += Vector3.up * .05f;
+        roadLinesObject.GetComponent<MeshFilter>().mesh = marksMesh;
     }
 }
