@@ -205,7 +205,7 @@ public class TrafficSimulation : MonoBehaviour
                 // The lateral offset is in units of half the road width, so 12 units beyond the edge
                 // becomes a smaller fraction on wider roads; with 4 lanes of 3.5 units, 12 / 7 is
                 // about 1.71.
-                float roadOffset = (12f / (i.InRoad.Lanes.Count * 3.5f * 0.5f));
+                float roadOffset = 12f / (i.InRoad.Lanes.Count * Road.LaneWidth * 0.5f);
                 // The post goes on the far side of the road from the cross road the intersection
                 // turns into, so the horizontal arm reaches back over the incoming lanes.
                 float lanePosOffset = !rightTurn ? 1f + roadOffset : -1f - roadOffset;
@@ -379,7 +379,7 @@ public class TrafficSimulation : MonoBehaviour
 
                 // Props stand 8 units beyond the road edge, converted to road-width units and
                 // scaled by 0.2 to 0.8, so they fall within the sidewalk band.
-                float additional_sidewalk_dist = 8 / (curRoad.Lanes.Count * 3.5f);
+                float additional_sidewalk_dist = Sidewalk.SidewalkWidth / (curRoad.Lanes.Count * Road.LaneWidth);
                 // One prop per roughly 15 units of road length; for a 205 unit road that is 14
                 // props per side.
                 int propCount = Mathf.RoundToInt(curRoad.Lanes[0].Length / 15f);
@@ -815,28 +815,28 @@ public class TrafficSimulation : MonoBehaviour
     {
         // These helpers offset the new road by lane widths of 3.5 from the end of mainRoad so it
         // lines up with the edge of that road.
-        Vector3 pos = mainRoad.EndPos + mainRoad.Direction * (laneCount - 0.5f) * 3.5f - mainRoad.PerpDirection * 3.5f * 0.5f;
+        Vector3 pos = mainRoad.EndPos + mainRoad.Direction * (laneCount - 0.5f) * Road.LaneWidth - mainRoad.PerpDirection * Road.LaneWidth * 0.5f;
         Road r = new Road(pos - mainRoad.PerpDirection * roadLength, pos, laneCount);
         return r;
     }
 
     static Road InGoingLeft(Road mainRoad, float roadLength, int laneCount)
     {
-        Vector3 pos = mainRoad.EndPos + mainRoad.PerpDirection * (mainRoad.Lanes.Count - 0.5f) * 3.5f + mainRoad.Direction * 3.5f * 0.5f;
+        Vector3 pos = mainRoad.EndPos + mainRoad.PerpDirection * (mainRoad.Lanes.Count - 0.5f) * Road.LaneWidth + mainRoad.Direction * Road.LaneWidth * 0.5f;
         Road r = new Road(pos + mainRoad.PerpDirection * roadLength, pos, laneCount);
         return r;
     }
 
     static Road OutGoingRight(Road mainRoad, float roadLength, int laneCount)
     {
-        Vector3 pos = mainRoad.EndPos + mainRoad.PerpDirection * (mainRoad.Lanes.Count - 0.5f) * 3.5f + mainRoad.Direction * 3.5f * 0.5f;
+        Vector3 pos = mainRoad.EndPos + mainRoad.PerpDirection * (mainRoad.Lanes.Count - 0.5f) * Road.LaneWidth + mainRoad.Direction * Road.LaneWidth * 0.5f;
         Road r = new Road(pos, pos + mainRoad.PerpDirection * roadLength, laneCount);
         return r;
     }
 
     static Road OutGoingLeft(Road mainRoad, float roadLength, int laneCount)
     {
-        Vector3 pos = mainRoad.EndPos + mainRoad.Direction * 3.5f * 0.5f - mainRoad.PerpDirection * 3.5f * 0.5f;
+        Vector3 pos = mainRoad.EndPos + mainRoad.Direction * Road.LaneWidth * 0.5f - mainRoad.PerpDirection * Road.LaneWidth * 0.5f;
         Road r = new Road(pos, pos - mainRoad.PerpDirection * roadLength, laneCount);
         return r;
     }
