@@ -25,7 +25,7 @@ public class MinimapTargetPoint : MonoBehaviour {
 		var size = Mathf.Min(maxSize, delta.magnitude);
 		var newPos = MinimapCamera.instance.transform.position + delta.normalized * size;
 
-		newPos.y = (200.0f) + zFightOffset;
+		newPos.y = 200.0f + zFightOffset;
 		transform.position = newPos;
 	}
 }

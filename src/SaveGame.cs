@@ -23,8 +23,7 @@ public class SaveGame
         // Malformed JSON is logged and gives null, so callers must handle a null save.
         try
         {
-            var ret = JsonUtility.FromJson(json, typeof(SaveGame));
-            return (SaveGame)ret;
+            return (SaveGame)JsonUtility.FromJson(json, typeof(SaveGame));
         } catch (Exception e)
         {
             Debug.Log(e);

@@ -43,7 +43,7 @@ public class Shortcut : MonoBehaviour
         var existingCollider = GetComponent<MeshCollider>();
         if (existingCollider != null)
         {
-            UnityEngine.Object.Destroy(existingCollider);
+            Destroy(existingCollider);
         }
 
         var mesh = mb.CreateMesh();

@@ -2,14 +2,14 @@ using UnityEngine;
 
 public class SkidSound : MonoBehaviour
 {
-    private UnityEngine.AudioSource audioSource;
+    private AudioSource audioSource;
     public float MaxVolume = 0.1f;
     public float VeloDependence = 0.02f;
     public float LerpSpeed = 5f;
 
     void Awake()
     {
-        audioSource = GetComponent<UnityEngine.AudioSource>();
+        audioSource = GetComponent<AudioSource>();
         audioSource.volume = 0f;
     }
 

@@ -220,7 +220,7 @@ public class Trajectory
                             if (nextVehicle != null)
                             {
                                 //check if it will cut into a left turn
-                                bool nextVehicleIsTurningInMyLane = nextVehicle.Vehicle.Trajectory.Next != null && !(nextVehicle.Vehicle.Trajectory.Next.Lane != Current.Lane);
+                                bool nextVehicleIsTurningInMyLane = nextVehicle.Vehicle.Trajectory.Next != null && nextVehicle.Vehicle.Trajectory.Next.Lane == Current.Lane;
                                 if (!nextVehicleIsTurningInMyLane)
                                 {
                                     //check if the switch would cause an emergency situation
